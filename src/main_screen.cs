@@ -1495,6 +1495,7 @@ namespace CameraUpdater
             this.cameraIPaddress.Size = new System.Drawing.Size(121, 22);
             this.cameraIPaddress.TabIndex = 5;
             this.cameraIPaddress.Text = "...";
+            this.cameraIPaddress.TextChanged += new System.EventHandler(this.camera_ip_textbox_TextChanged);
             // 
             // progressBar1
             // 

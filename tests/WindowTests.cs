@@ -84,6 +84,45 @@ namespace CameraUpdater.Tests
         }
 
         [Test]
+        public void Settings()
+        {
+            String package = Path.Combine(TestContext.CurrentContext.WorkDirectory, "settings.jalnevex");
+            File.WriteAllBytes(package, new byte[10]);
+            String port = System.IO.Ports.SerialPort.GetPortNames().First();
+            // The address box is cleared first: its starting text "..." counts as set.
+            using (Driver driver = new Driver())
+            {
+                driver.Set(null, null, null, "");
+                driver.Set(port, "115200", package, null);
+                Assert.That(driver.Get<Button>("update_camera_button").Enabled, Is.False);
+                driver.Set(null, null, null, "10.0.0.5");
+                Assert.That(driver.Get<Button>("update_camera_button").Enabled, Is.True);
+            }
+            using (Driver driver = new Driver())
+            {
+                driver.Set(port, "115200", null, "10.0.0.5");
+                Assert.That(driver.Get<Button>("update_camera_button").Enabled, Is.False);
+            }
+        }
+
+        [Test]
+        public void InvalidCameraIPWarnsAndOpensNoPort()
+        {
+            String package = Path.Combine(TestContext.CurrentContext.WorkDirectory, "settings.jalnevex");
+            File.WriteAllBytes(package, new byte[10]);
+            using (Driver driver = new Driver())
+            {
+                Object portBefore = driver.Get<Object>("globalSP");
+                driver.Set(System.IO.Ports.SerialPort.GetPortNames().First(), "115200", package, null);
+                driver.Click("update_camera_button");
+                driver.Pump(() => driver.Boxes.Count > 0, 5);
+                Assert.That(driver.Boxes, Is.EqualTo(new[] { "Warning: Invalid Camera IP address!" }));
+                Assert.That(driver.Get<Object>("globalSP"), Is.SameAs(portBefore));
+                Assert.That(driver.Get<ComboBox>("com_port_combobox").Enabled, Is.True);
+            }
+        }
+
+        [Test]
         public void Help()
         {
             String codeBase = new Uri(typeof(main_screen).Assembly.CodeBase).LocalPath;
