@@ -217,7 +217,9 @@ class Camera:
         self.say("\r\nzynq-zx3-starter login: ")
 
     def real(self, path):
-        virtual = posixpath.normpath(posixpath.join(self.cwd, path.replace("~", "/root", 1) if path.startswith("~") else path))
+        if path.startswith("~"):
+            path = "/root" + path[1:]
+        virtual = posixpath.normpath(posixpath.join(self.cwd, path))
         return virtual, os.path.join(self.fs, virtual.lstrip("/"))
 
     def shell_prompt(self):
