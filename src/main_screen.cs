@@ -923,7 +923,7 @@ namespace CameraUpdater
 
         private void setupStaticIP()
         {
-           
+            string subnet = cameraIPaddress.Text.Substring(0, cameraIPaddress.Text.LastIndexOf('.') + 1);
             string fileText = "\"# The loopback interface\r\n" +
                                         "                                        auto lo\r\n" +
                                         "                                        iface lo inet loopback\r\n" +
@@ -931,9 +931,9 @@ namespace CameraUpdater
                                         "                                        auto eth0\r\n" +
                                         "                                        iface eth0 inet static\r\n" +
                                             "                                            address " + cameraIPaddress.Text + " \r\n" +
-	                                        "                                            network 192.168.1.0\r\n" +
+	                                        "                                            network " + subnet + "0\r\n" +
 	                                        "                                            netmask 255.255.255.0\r\n" +
-	                                        "                                            gateway 192.168.1.254\"";
+	                                        "                                            gateway " + subnet + "254\"";
 
             string filestring = "/etc/network/interfaces";
             // ">|" overwrites the file even when the shell's noclobber option is set. The camera
@@ -1067,7 +1067,7 @@ namespace CameraUpdater
                 {
                     System.Diagnostics.Trace.WriteLine("Camera Updater: File not found");
                     MessageBox.Show("File not found or there is no access to the file. \nPlease confirm that the update file is in a TFTP shared folder.", "TFTP Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    resetProgress();
+                    this.Invoke(new MethodInvoker(resetProgress));
                     return false;
                 }
                 else

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Windows.Forms;
 using NUnit.Framework;
 
@@ -17,6 +19,8 @@ namespace CameraUpdater.Tests
     public class UpdateTests
     {
         String folder, tftp, port, cameraLog;
+        /// <summary>The thread of each change of the button's text.</summary>
+        readonly List<Int32> buttonThreads = new List<Int32>();
         Process camera;
 
         [SetUp]
@@ -54,14 +58,18 @@ namespace CameraUpdater.Tests
             String[] parts = pcIP.Split('.');
             parts[3] = parts[3] == "7" ? "8" : "7";
             driver.Set(port, "115200", package, String.Join(".", parts));
+            buttonThreads.Clear();
+            driver.Get<Button>("update_camera_button").TextChanged += (sender, e) => buttonThreads.Add(Thread.CurrentThread.ManagedThreadId);
             driver.Click("update_camera_button");
             String[] workers = { "extractSoftwareWorker", "captureUbootStartup", "flashCameraWorker" };
             Assert.That(driver.Pump(() => workers.All(w => !driver.Get<BackgroundWorker>(w).IsBusy), seconds), Is.True, "the run did not end");
             return driver;
         }
 
-        static void assertReset(Driver driver)
+        void assertReset(Driver driver)
         {
+            // The form's controls are changed only on the thread that made them.
+            Assert.That(buttonThreads, Is.Not.Empty.And.All.EqualTo(Thread.CurrentThread.ManagedThreadId));
             Assert.That(driver.Get<Button>("update_camera_button").Text, Is.EqualTo("Update Camera"));
             Assert.That(driver.Get<Button>("update_camera_button").Enabled, Is.True);
             Assert.That(driver.Get<ComboBox>("com_port_combobox").Enabled, Is.True);
@@ -118,6 +126,9 @@ namespace CameraUpdater.Tests
                 Assert.That(log, Does.Contain("ubiformat: wrote /tmp/rootfs.ubi to /dev/mtd2"));
                 Assert.That(log, Does.Contain("ubiupdatevol: wrote /tmp/rootfs.ubifs to /dev/ubi0_0"));
                 Assert.That(log, Does.Contain("installed M12 package m12_install.tar.gz"));
+                String cameraIP = driver.Get<Control>("cameraIPaddress").Text;
+                String subnet = cameraIP.Substring(0, cameraIP.LastIndexOf('.') + 1);
+                Assert.That(File.ReadAllText(Path.Combine(folder, "scratch", "fs", "etc", "network", "interfaces")), Does.Contain("network " + subnet + "0").And.Contain("gateway " + subnet + "254"));
 
                 assertReset(driver);
                 Assert.That(Directory.Exists(Path.Combine(tftp, "camera")), Is.False);
