@@ -29,6 +29,7 @@ namespace CameraUpdater
         /// Serial text accumulates here until expectLine finds a match and clears it.
         /// </summary>
         volatile String serialLine = "";
+        readonly Object serialLineLock = new Object();
 
         //Define the serial port settings
         static SerialPort globalSP = null;
@@ -220,13 +221,16 @@ namespace CameraUpdater
                         SerialDataReceivedEventArgs e)
         {
             // SerialPort raises DataReceived on a secondary thread. serialLine is shared with the
-            // worker threads that poll and clear it.
+            // worker threads that poll and clear it, so it is appended to under serialLineLock.
             SerialPort sp = (SerialPort)sender;
             String indata = sp.ReadExisting();
-            serialLine = serialLine + indata;
+            lock (serialLineLock)
+            {
+                serialLine = serialLine + indata;
+            }
             System.Diagnostics.Trace.Write(indata);
-            // Only the chunk just read is searched, not the accumulated serialLine.
-            if (indata.Contains("U-Boot") || indata.Contains("W25Q128"))
+            // The accumulated serialLine is searched, so a marker split across reads is found.
+            if (serialLine.Contains("U-Boot") || serialLine.Contains("W25Q128"))
             {
                 startupDetected = true;
             }
@@ -536,9 +540,11 @@ namespace CameraUpdater
 
             SerialPort sp = new SerialPort(com_port_combobox.Text);
             int intVal = 0;
-            // A baud text that doesn't parse leaves intVal at 0. The BaudRate setter only accepts
-            // positive values, and this assignment is outside the try blocks below.
-            int.TryParse(baudrate_comboBox.Text, out intVal);
+            if (!int.TryParse(baudrate_comboBox.Text, out intVal))
+            {
+                MessageBox.Show("Invalid baud rate!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
             sp.BaudRate = intVal;
             sp.Parity = Parity.None;
             sp.StopBits = StopBits.One;
@@ -1013,11 +1019,14 @@ namespace CameraUpdater
             var sw = Stopwatch.StartNew();
             while (sw.ElapsedMilliseconds < timer)
             {
-                if (serialLine.Contains(line))
+                lock (serialLineLock)
                 {
-                    this.serialLineTemp = serialLine;
-                    serialLine = "";
-                    return true;
+                    if (serialLine.Contains(line))
+                    {
+                        this.serialLineTemp = serialLine;
+                        serialLine = "";
+                        return true;
+                    }
                 }
                 pause(1);
             }
@@ -1188,7 +1197,7 @@ namespace CameraUpdater
         }
 
         private void helpLabel_Click(object sender, EventArgs e){
-            string executablePath = Path.GetDirectoryName( System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string executablePath = Path.GetDirectoryName( System.Reflection.Assembly.GetExecutingAssembly().Location);
             string helpFilename = Path.Combine(executablePath, "README.html");
             try {
                 System.Diagnostics.Process.Start(helpFilename);
