@@ -268,8 +268,7 @@ namespace CameraUpdater
 		private void captureUbootStartup_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e){
             // This completes the chain extract → wait for startup → flash, each stage started from
             // the previous stage's completed handler.
-            Object package = e.Result;
-            this.flashCameraWorker.RunWorkerAsync(package);
+            this.flashCameraWorker.RunWorkerAsync(e.Result);
         }
 
         private void flashCameraWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -298,7 +297,7 @@ namespace CameraUpdater
             if (status == 100)
             {
                 this.progressBar1.Value = progressBar1.Maximum;
-                float calcP = (float)this.progressBar1.Value / (float)this.progressBar1.Maximum * 100f;
+                float calcP = (float)this.progressBar1.Value / this.progressBar1.Maximum * 100f;
                 this.progressPercent.Text = (Int32)calcP + "%";
             }
             else if (status == 99)
@@ -308,7 +307,7 @@ namespace CameraUpdater
             else
             {
                 this.progressBar1.PerformStep();
-                float calcP = (float)this.progressBar1.Value / (float)this.progressBar1.Maximum * 100f;
+                float calcP = (float)this.progressBar1.Value / this.progressBar1.Maximum * 100f;
                 this.progressPercent.Text = (Int32)calcP + "%";
             }
 
@@ -407,7 +406,6 @@ namespace CameraUpdater
             // C:\pkgs\cam.
             extractLocation = fileLocation.Remove(fileLocation.Length - fi.Extension.Length);
             String[] packageFilenames = new string[0];
-            String[] tempFoldernames = new string[0];
             UpdatePackageFiles thisPackage = new UpdatePackageFiles();
             try
             {
@@ -430,7 +428,6 @@ namespace CameraUpdater
                 }
 
                 packageFilenames = Directory.GetFiles(extractLocation);
-                tempFoldernames = Directory.GetDirectories(extractLocation);
 
                 for (int i = 0; i < packageFilenames.Length; i++)
                 {
@@ -511,8 +508,7 @@ namespace CameraUpdater
 
                 // The port is opened before extraction starts, so boot output that arrives while
                 // unpacking already sets startupDetected. The wait below then returns at once.
-                bool portSetup = setupSerialPort();
-                if (portSetup)
+                if (setupSerialPort())
                 {
                     this.update_camera_button.Enabled = false;
                     this.cameraIPaddress.Enabled = false;
@@ -660,13 +656,11 @@ namespace CameraUpdater
             
             worker.ReportProgress(0);
 			
-            String camIP = this.cameraIPaddress.Text;
-            globalSP.WriteLine("setenv ipaddr " + camIP);
+            globalSP.WriteLine("setenv ipaddr " + this.cameraIPaddress.Text);
             ubootPrompt(2);
 
             worker.ReportProgress(0);
-            String pcIP = this.pcIPaddress.Text;
-            globalSP.WriteLine("setenv serverip " + pcIP);
+            globalSP.WriteLine("setenv serverip " + this.pcIPaddress.Text);
             ubootPrompt(2);
 
             worker.ReportProgress(0); 
@@ -875,12 +869,11 @@ namespace CameraUpdater
                                     }
                                     else
                                     {
-                                        var location = "root@zynq-zx3-starter:/tmp_m12_install#";
                                         globalSP.WriteLine("mkdir /tmp_m12_install/");
                                         linuxWrite("tar -xvzhf " + shellQuote(package.M12Install) + " -C /tmp_m12_install");
                                         expectLine("root@zynq-zx3-starter:/tmp#", 60);
                                         globalSP.WriteLine("cd /tmp_m12_install/m12_install/install");
-                                        location = "root@zynq-zx3-starter:/tmp_m12_install/m12_install/install#";
+                                        var location = "root@zynq-zx3-starter:/tmp_m12_install/m12_install/install#";
                                         // The prompt includes the working directory, so seeing it
                                         // confirms the cd succeeded.
                                         if (expectLine(location, 60))
@@ -941,14 +934,11 @@ namespace CameraUpdater
 	                                        "                                            netmask 255.255.255.0\r\n" +
 	                                        "                                            gateway " + subnet + "254\"";
 
-            string filestring = "/etc/network/interfaces";
+            //write it to file
             // ">|" overwrites the file even when the shell's noclobber option is set. The camera
             // address is inserted unquoted; it passed IPAddress.TryParse, and the control is
             // disabled before the update starts.
-            string writecommand = "echo " + fileText + " >| " + filestring;
-
-            //write it to file
-            globalSP.WriteLine(writecommand);
+            globalSP.WriteLine("echo " + fileText + " >| /etc/network/interfaces");
             System.Diagnostics.Trace.WriteLine("Camera Updater: Reconfiguring camera network settings...");
             globalSP.WriteLine("/etc/init.d/networking stop");
             expectLine("Deconfiguring network interfaces... done", 10);
@@ -1039,7 +1029,6 @@ namespace CameraUpdater
             BackgroundWorker worker = sender as BackgroundWorker;
 
             int timesPinged = 0;
-            String tftpFile = fileName;
 
             //Test network connectivity between PC and camera
             bool IPreachable = false;
@@ -1067,8 +1056,7 @@ namespace CameraUpdater
             if (IPreachable)
             {
 
-                String transferCommand = "tftp 0x200000 " + tftpFile;
-                globalSP.WriteLine(transferCommand);
+                globalSP.WriteLine("tftp 0x200000 " + fileName);
                 // When nothing matches, expectLine leaves serialLine untouched. A "Bytes
                 // transferred" line that arrives during these 20 s is still found by the next
                 // wait.
@@ -1127,9 +1115,8 @@ namespace CameraUpdater
         private String getUpdaterVersion() {
             if (ApplicationDeployment.IsNetworkDeployed)
             {
-                Version path = ApplicationDeployment.CurrentDeployment.CurrentVersion;
-                String version = "v" + path.Major + "." + path.Minor + "." + path.Build + "." + path.Revision;
-                return version;
+                Version version = ApplicationDeployment.CurrentDeployment.CurrentVersion;
+                return "v" + version.Major + "." + version.Minor + "." + version.Build + "." + version.Revision;
             }
             else {
                 return "v0.0.0.0";
@@ -1202,7 +1189,7 @@ namespace CameraUpdater
             try {
                 System.Diagnostics.Process.Start(helpFilename);
             }
-            catch(Exception error){
+            catch(Exception){
                 MessageBox.Show("An error occurred while opening the helpfile. ", "Help File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
