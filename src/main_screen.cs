@@ -177,7 +177,7 @@ namespace CameraUpdater
 			}
 		}
 
-        private void camera_ip_textbox_TextChanged(object sender, EventArgs e)
+        private void cameraIPaddress_TextChanged(object sender, EventArgs e)
         {
             if (cameraIPaddress.Text != "")
             {
@@ -186,7 +186,7 @@ namespace CameraUpdater
              
         }
 		
-		private void bootimage_browse_button_Click(object sender, EventArgs e){
+		private void camera_update_browse_button_Click(object sender, EventArgs e){
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.InitialDirectory = "c:\\" ;
 			ofd.Filter = "Velvavio Upgrade Packages (*.jalnevex)|*.jalnevex";
@@ -495,7 +495,7 @@ namespace CameraUpdater
             }
         }
 
-        private void program_button_Click(object sender, EventArgs e)
+        private void update_camera_button_Click(object sender, EventArgs e)
         {
             //Check the camera IP address parses correctly
             IPAddress ip;
@@ -535,13 +535,13 @@ namespace CameraUpdater
             System.Diagnostics.Trace.WriteLine("Camera Updater: Setting up serial port...");
 
             SerialPort sp = new SerialPort(com_port_combobox.Text);
-            int intVal = 0;
-            if (!int.TryParse(baudrate_comboBox.Text, out intVal))
+            int baudRate = 0;
+            if (!int.TryParse(baudrate_comboBox.Text, out baudRate))
             {
                 MessageBox.Show("Invalid baud rate!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
-            sp.BaudRate = intVal;
+            sp.BaudRate = baudRate;
             sp.Parity = Parity.None;
             sp.StopBits = StopBits.One;
             sp.DataBits = 8;
@@ -1097,8 +1097,8 @@ namespace CameraUpdater
             {
                 // Only the last line is tested, so the prompt must be the trailing text of the
                 // buffer with no newline after it. This method never clears serialLine.
-                var info = serialLine.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-                if (info.Last().Contains("zx3-starter>"))
+                var lines = serialLine.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                if (lines.Last().Contains("zx3-starter>"))
                 {
                     return true;
                 }
@@ -1152,15 +1152,15 @@ namespace CameraUpdater
         /// entries come back empty.
         /// </summary>
         private String[] getVersions() {
-            var info = this.serialLineTemp.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            var lines = this.serialLineTemp.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             String[] versions = { "", "" };
             String fpgaVersionDefine = "FPGA version is";
             String elfVersionDefine = "+This is version";
             String fpgaVersion = "";
             String elfVersion = "";             
 
-            for (var i = 0; i < info.Length; i++) {
-                var line = info[i];
+            for (var i = 0; i < lines.Length; i++) {
+                var line = lines[i];
                 if (line.Contains(fpgaVersionDefine)) {
                     fpgaVersion = line;                    
                 }
@@ -1310,7 +1310,7 @@ namespace CameraUpdater
             this.browseButtonTip.SetToolTip(this.camera_update_browse_button, "Select the update package you wish to upgrade the camera with. \r\n\r\nThis needs to b" +
         "e in a TFTP shared folder...");
             this.camera_update_browse_button.UseVisualStyleBackColor = false;
-            this.camera_update_browse_button.Click += new System.EventHandler(this.bootimage_browse_button_Click);
+            this.camera_update_browse_button.Click += new System.EventHandler(this.camera_update_browse_button_Click);
             // 
             // software_package_groupbox
             // 
@@ -1491,7 +1491,7 @@ namespace CameraUpdater
             this.cameraIPaddress.Size = new System.Drawing.Size(121, 22);
             this.cameraIPaddress.TabIndex = 5;
             this.cameraIPaddress.Text = "...";
-            this.cameraIPaddress.TextChanged += new System.EventHandler(this.camera_ip_textbox_TextChanged);
+            this.cameraIPaddress.TextChanged += new System.EventHandler(this.cameraIPaddress_TextChanged);
             // 
             // progressBar1
             // 
@@ -1514,7 +1514,7 @@ namespace CameraUpdater
             this.flashCameraButtonToolTip.SetToolTip(this.update_camera_button, "The camera IP address, serial settings and update package must be selected before" +
         " flashing");
             this.update_camera_button.UseVisualStyleBackColor = false;
-            this.update_camera_button.Click += new System.EventHandler(this.program_button_Click);
+            this.update_camera_button.Click += new System.EventHandler(this.update_camera_button_Click);
             // 
             // progressGroupbox
             // 
